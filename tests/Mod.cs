@@ -29,6 +29,6 @@ namespace SortingMod.Tests
         }
 
         /// <summary>Runs host commands, as typed at the start, and gives what the last one printed.</summary>
-        protected static string Run(params string[] commands) => commands.Select(Host.Run).Last();
+        protected static string Run(params string[] commands) => commands.Select(Host.Run).ToList().Last();
     }
 }
