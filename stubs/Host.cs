@@ -51,11 +51,9 @@ namespace GameHost
                 foreach (XmlElement entry in ReadXml(file).ChildNodes.OfType<XmlElement>())
                     Translator.Keyed[entry.Name] = entry.InnerText;
 
-            // A by-name request for a mod assembly (from another mod, or a test) gets the loaded copy.
-            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
-                Assemblies.FirstOrDefault(a => a.GetName().Name == new AssemblyName(e.Name).Name);
+            // Loaded by name, so that a copy the domain already binds to (a test's) is the one used.
             foreach (string dll in Directory.GetFiles(Path.Combine(root, "Assemblies"), "*.dll"))
-                Assemblies.Add(Assembly.LoadFrom(dll));
+                Assemblies.Add(Assembly.Load(AssemblyName.GetAssemblyName(dll)));
 
             BuildDefs();
             foreach (Type type in Assemblies.SelectMany(Types))
