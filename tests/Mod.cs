@@ -13,7 +13,12 @@ namespace SortingMod.Tests
     {
         protected static readonly string BootLog = Boot();
 
-        protected ModTest() => Host.NewMap();
+        protected ModTest()
+        {
+            Host.NewMap();
+            // The open row is keyed by the stockpile's hash code, which a new stockpile may reuse.
+            UI.FilterRowHelper.ExpandedKey = null;
+        }
 
         private static string Boot()
         {

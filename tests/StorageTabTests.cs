@@ -12,7 +12,8 @@ namespace SortingMod.Tests
         public void GearOpensThePanelUnderTheRowAndItsEditsAreStored()
         {
             string tab = Run("select Stockpile1");
-            Assert.Equal(9, tab.Split('\n').Count(l => l.StartsWith("image \"Info\" (258,") && l.EndsWith("a=0.4")));
+            Assert.Equal(9, tab.Split('\n').Count(l => l.StartsWith("image \"Info\" (258,")));
+            Assert.Contains("image \"Info\" (258,2,16,16) a=0.4", tab);
 
             // Foods' panel opens under its whole subtree and pushes the later rows down by 228.
             string open = Run("click 265 6");

@@ -112,10 +112,16 @@ namespace SortingMod.UI
             if (Widgets.ButtonImage(btnRect, GearTex))
             {
                 SoundDefOf.Click.PlayOneShotOnCamera();
-                // Clicking the open row's gear closes its panel; clicking any other gear replaces
-                // the key, which closes the previous panel.
-                ExpandedKey = open ? null : key;
-                open = ExpandedKey == key;
+                // A right-click opens this row's rule in the filter window instead.
+                if (Event.current.button == 1)
+                    Find.WindowStack.Add(new ItemFilterWindow(storeParent, defName, defName));
+                else
+                {
+                    // Clicking the open row's gear closes its panel; clicking any other gear replaces
+                    // the key, which closes the previous panel.
+                    ExpandedKey = open ? null : key;
+                    open = ExpandedKey == key;
+                }
             }
 
             GUI.color = Color.white;
