@@ -148,8 +148,8 @@ namespace GameHost
                         return (Selected.settings.AllowedToAccept(made ?? throw new InvalidOperationException("make a thing first"))
                             ? "accepted" : "refused") + "\n";
                     case "store":
+                        // The stored thing stays the current one, so `accepts` re-checks it as the game does.
                         Selected.slotGroup.held.Add(made ?? throw new InvalidOperationException("make a thing first"));
-                        made = null;
                         return $"{Selected.label} holds {string.Join(", ", Selected.slotGroup.held.Select(Describe))}\n";
                     case "save":
                         Scribe.SaveToFile(w[1], CurrentMap);

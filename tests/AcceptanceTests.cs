@@ -62,7 +62,8 @@ namespace SortingMod.Tests
             Rule("RawPotatoes").MaxStackInStockpile = 100;
             Run("select Stockpile1", "make RawPotatoes count=99", "store", "make Meat_Cow count=50", "store");
             Assert.True(Accepts("RawPotatoes"));
-            Run("make RawPotatoes count=1", "store");
+            // At the cap, a held stack re-checked does not count itself; a new one is refused.
+            Assert.Equal("accepted\n", Run("make RawPotatoes count=1", "store", "accepts"));
             Assert.False(Accepts("RawPotatoes"));
             Assert.True(Run("select Stockpile2", "make RawPotatoes", "accepts") == "accepted\n");
         }

@@ -1,7 +1,9 @@
 using GameHost;
 using RimWorld;
 using SortingMod.Data;
+using System.Collections;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 namespace SortingMod.Tests
@@ -14,6 +16,9 @@ namespace SortingMod.Tests
             string tab = Run("select Stockpile1");
             Assert.Equal(9, tab.Split('\n').Count(l => l.StartsWith("image \"Info\" (258,")));
             Assert.Contains("image \"Info\" (258,2,16,16) a=0.4", tab);
+            // Each frame's listing leaves no saved category state behind.
+            Assert.Empty((IDictionary)typeof(Patches.Listing_TreeThingFilter_DoCategory_Patch)
+                .GetField("SavedState", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
 
             // Foods' panel opens under its whole subtree and pushes the later rows down by 228.
             string open = Run("click 265 6");

@@ -110,10 +110,11 @@ namespace SortingMod.Patches
                 SlotGroup? sg = slotParent.GetSlotGroup();
                 if (sg != null)
                 {
-                    // Sums the stack counts of same-def things already in the slot group. With a
-                    // cap of 100, 100 held refuses and 99 held accepts.
+                    // Sums the stack counts of same-def things already in the slot group, leaving
+                    // out the Thing itself when it is held there. With a cap of 100, 100 held
+                    // refuses a new stack and 99 held accepts; a held stack counts only the others.
                     int existingStack = sg.HeldThings
-                        .Where(th => th.def == t.def)
+                        .Where(th => th.def == t.def && th != t)
                         .Sum(th => th.stackCount);
 
                     if (existingStack >= s.MaxStackInStockpile)

@@ -123,6 +123,9 @@ namespace SortingMod.Patches
             // postfix pops 32, then A's pops 10. The postfix runs after the children are drawn, so
             // an open category panel appears below the category's whole subtree.
             var (catRowY, indentLevel) = stack.Pop();
+            // The outermost category is done: the listing's entry goes, as each frame makes a new
+            // listing.
+            if (stack.Count == 0) SavedState.Remove(__instance);
 
             FilterRowHelper.DrawGearButton(__instance, catRowY, indentLevel,
                 node.catDef.defName, FilterRowHelper.CurrentStoreParent);
