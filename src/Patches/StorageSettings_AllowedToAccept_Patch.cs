@@ -69,7 +69,7 @@ namespace SortingMod.Patches
         private static bool PassesFilter(Thing t, ItemFilterSettings s, IStoreSettingsParent storeParent)
         {
             // HP
-            float fraction = (float)t.HitPoints / (float)t.MaxHitPoints;
+            float fraction = (float)t.HitPoints / t.MaxHitPoints;
             if (fraction < s.MinHitPoints || fraction > s.MaxHitPoints)
                 return false;
 
